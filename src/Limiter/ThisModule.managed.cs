@@ -38,10 +38,10 @@ internal unsafe partial class Module1
 	internal static uint __exit_list_size_app_domain;
 
 	[FixedAddressValueType]
-	internal static delegate*<void>* __onexitbegin_app_domain;
+	internal static void* __onexitbegin_app_domain;
 
 	[FixedAddressValueType]
-	internal static delegate*<void>* __onexitend_app_domain;
+	internal static void* __onexitend_app_domain;
 
 	[FixedAddressValueType]
 	internal static unsafe void* appDomainHandle;
@@ -52,100 +52,68 @@ internal unsafe partial class Module1
 	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
 	public static extern unsafe void* _getFiberPtrId();
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("msvcrt", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
 	public static extern void _amsg_exit(int p0);
 
 	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
 	public static extern void __security_init_cookie();
 
-	[DllImport("", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+	[DllImport("kernel32", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
 	public static extern void Sleep(uint p0);
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
-	[MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-	public static extern void ju(string p0, Exception p1);
-
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
-	[MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-	public static extern void ju(string p0);
-
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("msvcrt", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
 	public static extern void jv();
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
-	[MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-	public static extern void jw(Exception p0, Exception p1);
-
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
-	[MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-	public static extern void jx(EventHandler p0);
-
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("msvcrt", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
 	public static extern void _cexit();
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("msvcrt", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
 	public static extern void terminate();
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
-	[MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-	public static extern unsafe void* _encode_pointer(void* p0);
-
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
-	[MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-	public static extern unsafe void* _decode_pointer(void* p0);
-
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("msvcrt", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
 	public static extern unsafe void* _encoded_null();
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("msvcrt", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
 	public static extern unsafe int __FrameUnwindFilter(_EXCEPTION_POINTERS* p0);
 
-	[DllImport("", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+	[DllImport("kernel32", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
 	public static extern unsafe uint GetModuleFileNameA(HINSTANCE__* p0, sbyte* p1, uint p2);
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("msvcrt", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
 	public static extern unsafe int strcpy_s(sbyte* p0, uint p1, sbyte* p2);
 
-	[DllImport("", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+	[DllImport("user32", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
 	public static extern unsafe int SetWindowLongA(HWND__* p0, int p1, int p2);
 
-	[DllImport("", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+	[DllImport("user32", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
 	public static extern unsafe int GetWindowLongA(HWND__* p0, int p1);
 
-	[DllImport("", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+	[DllImport("user32", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
 	public static extern unsafe HWND__* CreateWindowExA(uint p0, sbyte* p1, sbyte* p2, uint p3, int p4, int p5, int p6, int p7, HWND__* p8, HMENU__* p9, HINSTANCE__* p10, void* p11);
 
-	[DllImport("", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+	[DllImport("user32", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
 	public static extern unsafe int DefWindowProcA(HWND__* p0, uint p1, uint p2, int p3);
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("msvcrt", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
 	public static extern unsafe sbyte* strstr(sbyte* p0, sbyte* p1);
 
-	[DllImport("", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+	[DllImport("user32", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
 	public static extern unsafe ushort RegisterClassA(tagWNDCLASSA* p0);
-
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
-	[MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-	public static extern unsafe void* @new(uint p0);
-
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
-	[MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-	public static extern unsafe void delete(void* p0);
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool CanInitialize()
@@ -347,6 +315,21 @@ internal unsafe partial class Module1
 				Cleanup(support, null);
 			}
 			ju(GetHandleText((d*)support), (Exception)null);
+		}
+	}
+
+	// The module constructor: the host's first call into the module starts it up.
+	static Module1()
+	{
+		b.LanguageSupport languageSupport;
+		ConstructLanguageSupport(&languageSupport);
+		try
+		{
+			Initialize(&languageSupport);
+		}
+		finally
+		{
+			DestructLanguageSupport(&languageSupport);
 		}
 	}
 
@@ -889,8 +872,8 @@ internal unsafe partial class Module1
 
 	internal unsafe static int GetScaledSetting(miex* machine)
 	{
-		Limiter* limiter = (Limiter*)(*(int*)((int)machine + 4) + 32);
-		return (*(int*)((int)limiter + 36) - 1) * (*(int*)((int)limiter + 48)) / 127;
+		Limiter* limiter = (Limiter*)((byte*)*(void**)((byte*)machine + 4) + 32);
+		return (*(int*)((byte*)limiter + 36) - 1) * (*(int*)((byte*)limiter + 48)) / 127;
 	}
 
 	internal unsafe static CMachineInterface* CreateMachine()
