@@ -27,8 +27,9 @@ public unsafe class LimiterTests
 	{
 		CMachineInterface* machine = Module1.CreateMachine();
 		miex* ex = (miex*)((byte*)machine + 24);
-		Assert.Equal(0, Module1.GetScaledSetting(ex));
+		Assert.True(*(void**)((byte*)ex + 4) == machine);
 		Limiter* limiter = (Limiter*)((byte*)machine + 32);
+		Assert.Equal(123f, *(float*)((byte*)limiter + 52));
 		*(int*)((byte*)limiter + 36) = 65;
 		*(int*)((byte*)limiter + 48) = 254;
 		Assert.Equal(128, Module1.GetScaledSetting(ex));
