@@ -139,35 +139,31 @@ internal unsafe partial class Module1
 
 	internal unsafe static void _app_exit_callback()
 	{
-		if (__onexitbegin_app_domain != null)
-		{
-			RunAtExitTable(__onexitbegin_app_domain, __onexitend_app_domain);
-			__onexitbegin_app_domain = null;
-			__onexitend_app_domain = null;
-			__exit_list_size_app_domain = 0u;
-		}
+		RunAtExitTable(ref __onexitbegin_app_domain, ref __onexitend_app_domain, ref __exit_list_size_app_domain);
 	}
 
 	internal unsafe static void _exit_callback()
 	{
-		if (bq != null)
-		{
-			RunAtExitTable(bq, br);
-			bq = null;
-			br = null;
-			bp = 0u;
-		}
+		RunAtExitTable(ref bq, ref br, ref bp);
 	}
 
-	// Calls the table's functions, last first, frees it and releases the app-domain reference taken when it was made.
-	private unsafe static void RunAtExitTable(void* encodedBegin, void* encodedEnd)
+	// Calls the table's functions, last first, frees it, empties its fields and releases the app-domain reference taken
+	// when it was made; an emptied table does nothing.
+	private unsafe static void RunAtExitTable(ref void* encodedBegin, ref void* encodedEnd, ref uint size)
 	{
+		if (encodedBegin == null)
+		{
+			return;
+		}
 		void** begin = (void**)_decode_pointer(encodedBegin);
 		for (void** end = (void**)_decode_pointer(encodedEnd); --end >= begin;)
 		{
 			((delegate*<void>)_decode_pointer(*end))();
 		}
 		Marshal.FreeHGlobal((IntPtr)begin);
+		encodedBegin = null;
+		encodedEnd = null;
+		size = 0u;
 		ReleaseAppDomainRef();
 	}
 
