@@ -5,7 +5,7 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
-namespace b
+namespace CrtImplementationDetails
 {
 	internal static class Progress
 	{
@@ -102,7 +102,7 @@ internal unsafe partial class Module1
 		bf = true;
 	}
 
-	internal unsafe static void ey(b.LanguageSupport* support)
+	internal unsafe static void ey(CrtImplementationDetails.LanguageSupport* support)
 	{
 		if (NeedsInitialization())
 		{
@@ -169,7 +169,7 @@ internal unsafe partial class Module1
 
 	public static void ju(string p0, Exception p1)
 	{
-		throw new b.ModuleLoadException(p0, p1);
+		throw new CrtImplementationDetails.ModuleLoadException(p0, p1);
 	}
 
 	public static void ju(string p0)
@@ -179,7 +179,7 @@ internal unsafe partial class Module1
 
 	public static void jw(Exception p0, Exception p1)
 	{
-		throw new b.ModuleLoadException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", p0 ?? p1);
+		throw new CrtImplementationDetails.ModuleLoadException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", p0 ?? p1);
 	}
 
 	public static void jx(EventHandler p0)

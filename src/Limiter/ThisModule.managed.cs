@@ -17,22 +17,22 @@ internal unsafe partial class Module1
 	internal static int exitStarted;
 
 	[FixedAddressValueType]
-	internal static b.Progress.State progressState;
+	internal static CrtImplementationDetails.Progress.State progressState;
 
 	[FixedAddressValueType]
 	internal static bool isInitialized;
 
 	[FixedAddressValueType]
-	internal static b.Progress.State perAppDomainState;
+	internal static CrtImplementationDetails.Progress.State perAppDomainState;
 
 	[FixedAddressValueType]
 	internal static int exitHandlerRegistered;
 
 	[FixedAddressValueType]
-	internal static b.Progress.State perProcessState;
+	internal static CrtImplementationDetails.Progress.State perProcessState;
 
 	[FixedAddressValueType]
-	internal static b.Progress.State moduleState;
+	internal static CrtImplementationDetails.Progress.State moduleState;
 
 	[FixedAddressValueType]
 	internal static uint __exit_list_size_app_domain;
@@ -194,32 +194,32 @@ internal unsafe partial class Module1
 
 	internal static void ResetPerProcessState()
 	{
-		perProcessState = default(b.Progress.State);
+		perProcessState = default(CrtImplementationDetails.Progress.State);
 	}
 
 	internal static void ResetPerAppDomainState()
 	{
-		perAppDomainState = default(b.Progress.State);
+		perAppDomainState = default(CrtImplementationDetails.Progress.State);
 	}
 
 	internal static void ResetModuleState()
 	{
-		moduleState = default(b.Progress.State);
+		moduleState = default(CrtImplementationDetails.Progress.State);
 	}
 
 	internal static void ResetProgressState()
 	{
-		progressState = default(b.Progress.State);
+		progressState = default(CrtImplementationDetails.Progress.State);
 	}
 
-	internal unsafe static void InitializeDefaultDomain(b.LanguageSupport* support)
+	internal unsafe static void InitializeDefaultDomain(CrtImplementationDetails.LanguageSupport* support)
 	{
 		SetHandleText((d*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
 		ek();
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static void RegisterUnloadEvents(b.LanguageSupport* support)
+	internal unsafe static void RegisterUnloadEvents(CrtImplementationDetails.LanguageSupport* support)
 	{
 		SetHandleText((d*)support, "The C++ module failed to load during registration for the unload events.\n");
 		jx(OnDomainUnload);
@@ -260,7 +260,7 @@ internal unsafe partial class Module1
 	}
 
 	[DebuggerStepThrough, ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
-	internal unsafe static void Cleanup(b.LanguageSupport* support, Exception innerException)
+	internal unsafe static void Cleanup(CrtImplementationDetails.LanguageSupport* support, Exception innerException)
 	{
 		try
 		{
@@ -282,7 +282,7 @@ internal unsafe partial class Module1
 	}
 
 	[DebuggerStepThrough, ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
-	internal unsafe static void Initialize(b.LanguageSupport* support)
+	internal unsafe static void Initialize(CrtImplementationDetails.LanguageSupport* support)
 	{
 		bool flag = false;
 		RuntimeHelpers.PrepareConstrainedRegions();
@@ -321,7 +321,7 @@ internal unsafe partial class Module1
 	// The module constructor: the host's first call into the module starts it up.
 	static Module1()
 	{
-		b.LanguageSupport languageSupport;
+		CrtImplementationDetails.LanguageSupport languageSupport;
 		ConstructLanguageSupport(&languageSupport);
 		try
 		{
@@ -333,13 +333,13 @@ internal unsafe partial class Module1
 		}
 	}
 
-	internal unsafe static b.LanguageSupport* ConstructLanguageSupport(b.LanguageSupport* support)
+	internal unsafe static CrtImplementationDetails.LanguageSupport* ConstructLanguageSupport(CrtImplementationDetails.LanguageSupport* support)
 	{
 		AllocHandle((d*)support);
 		return support;
 	}
 
-	internal unsafe static void DestructLanguageSupport(b.LanguageSupport* support)
+	internal unsafe static void DestructLanguageSupport(CrtImplementationDetails.LanguageSupport* support)
 	{
 		FreeHandle((d*)support);
 	}
@@ -473,7 +473,7 @@ internal unsafe partial class Module1
 	[DebuggerStepThrough]
 	internal static ModuleHandle GetThisModuleHandle()
 	{
-		return typeof(b.ThisModule).Module.ModuleHandle;
+		return typeof(CrtImplementationDetails.ThisModule).Module.ModuleHandle;
 	}
 
 	[DebuggerStepThrough]
