@@ -35,17 +35,10 @@ namespace CrtImplementationDetails
 	}
 }
 
-// gcroot<String^>: one GCHandle, as AllocHandle stores it.
+// gcroot<T>: a managed object held from native memory, as one GCHandle (see AllocHandle).
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 [NativeCppClass]
-internal struct d
-{
-}
-
-// gcroot<ManagedGUI^>: one GCHandle, as SetGuiTarget reads it.
-[StructLayout(LayoutKind.Sequential, Size = 4)]
-[NativeCppClass]
-internal struct l
+internal struct gcroot<T>
 {
 }
 

@@ -42,7 +42,7 @@ internal static unsafe class Program
 	private static void ShowGui(mi* machine)
 	{
 		GUI* gui = Module1.OpenGui(machine, null);
-		Module1.GetGuiTarget((l*)gui).HS.Disposed += (sender, e) => Dispatcher.ExitAllFrames();
+		Module1.GetGuiTarget((gcroot<ManagedGUI>*)gui).HS.Disposed += (sender, e) => Dispatcher.ExitAllFrames();
 		Dispatcher.Run();
 		Module1.CloseGui(gui);
 	}

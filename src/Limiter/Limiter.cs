@@ -61,15 +61,15 @@ internal unsafe partial class Module1
 		managedGUI.HS.RootVisual = view;
 		managedGUI.mingain = (float*)((byte*)machine + 84);
 		GUI* gui = (GUI*)@new(4u);
-		AllocHandle((d*)gui);
-		SetGuiTarget((l*)gui, managedGUI);
+		AllocHandle((gcroot<string>*)gui);
+		SetGuiTarget((gcroot<ManagedGUI>*)gui, managedGUI);
 		managedGUI.StartTimer();
 		return gui;
 	}
 
 	internal unsafe static void CloseGui(GUI* gui)
 	{
-		ManagedGUI managedGUI = GetGuiTarget((l*)gui);
+		ManagedGUI managedGUI = GetGuiTarget((gcroot<ManagedGUI>*)gui);
 		managedGUI.StopTimer();
 		managedGUI.HS.Dispose();
 		FreeGuiHandle(gui);

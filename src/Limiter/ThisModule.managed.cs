@@ -214,14 +214,14 @@ internal unsafe partial class Module1
 
 	internal unsafe static void InitializeDefaultDomain(CrtImplementationDetails.LanguageSupport* support)
 	{
-		SetHandleText((d*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+		SetHandleText((gcroot<string>*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
 		ek();
 	}
 
 	[DebuggerStepThrough]
 	internal unsafe static void RegisterUnloadEvents(CrtImplementationDetails.LanguageSupport* support)
 	{
-		SetHandleText((d*)support, "The C++ module failed to load during registration for the unload events.\n");
+		SetHandleText((gcroot<string>*)support, "The C++ module failed to load during registration for the unload events.\n");
 		jx(OnDomainUnload);
 	}
 
@@ -288,7 +288,7 @@ internal unsafe partial class Module1
 		RuntimeHelpers.PrepareConstrainedRegions();
 		try
 		{
-			SetHandleText((d*)support, "The C++ module failed to load.\n");
+			SetHandleText((gcroot<string>*)support, "The C++ module failed to load.\n");
 			RuntimeHelpers.PrepareConstrainedRegions();
 			try
 			{
@@ -306,7 +306,7 @@ internal unsafe partial class Module1
 			{
 				Cleanup(support, ex);
 			}
-			ju(GetHandleText((d*)support), ex);
+			ju(GetHandleText((gcroot<string>*)support), ex);
 		}
 		catch
 		{
@@ -314,7 +314,7 @@ internal unsafe partial class Module1
 			{
 				Cleanup(support, null);
 			}
-			ju(GetHandleText((d*)support), (Exception)null);
+			ju(GetHandleText((gcroot<string>*)support), (Exception)null);
 		}
 	}
 
@@ -335,17 +335,17 @@ internal unsafe partial class Module1
 
 	internal unsafe static CrtImplementationDetails.LanguageSupport* ConstructLanguageSupport(CrtImplementationDetails.LanguageSupport* support)
 	{
-		AllocHandle((d*)support);
+		AllocHandle((gcroot<string>*)support);
 		return support;
 	}
 
 	internal unsafe static void DestructLanguageSupport(CrtImplementationDetails.LanguageSupport* support)
 	{
-		FreeHandle((d*)support);
+		FreeHandle((gcroot<string>*)support);
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static d* AllocHandle(d* handle)
+	internal unsafe static gcroot<string>* AllocHandle(gcroot<string>* handle)
 	{
 		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
 		*(int*)handle = (int)intPtr.ToPointer();
@@ -353,7 +353,7 @@ internal unsafe partial class Module1
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static void FreeHandle(d* handle)
+	internal unsafe static void FreeHandle(gcroot<string>* handle)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)handle);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -362,7 +362,7 @@ internal unsafe partial class Module1
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static d* SetHandleText(d* handle, string t)
+	internal unsafe static gcroot<string>* SetHandleText(gcroot<string>* handle, string t)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)handle);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -370,7 +370,7 @@ internal unsafe partial class Module1
 		return handle;
 	}
 
-	internal unsafe static string GetHandleText(d* handle)
+	internal unsafe static string GetHandleText(gcroot<string>* handle)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)handle);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -486,7 +486,7 @@ internal unsafe partial class Module1
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static l* SetGuiTarget(l* handle, ManagedGUI t)
+	internal unsafe static gcroot<ManagedGUI>* SetGuiTarget(gcroot<ManagedGUI>* handle, ManagedGUI t)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)handle);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -494,7 +494,7 @@ internal unsafe partial class Module1
 		return handle;
 	}
 
-	internal unsafe static ManagedGUI GetGuiTarget(l* handle)
+	internal unsafe static ManagedGUI GetGuiTarget(gcroot<ManagedGUI>* handle)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)handle);
 		GCHandle gCHandle = (GCHandle)intPtr;
