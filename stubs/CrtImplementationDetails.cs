@@ -1,6 +1,6 @@
 // Stand-in for the Visual C++ runtime's mixed-mode start-up code (msvcmrt: <CrtImplementationDetails>, the at-exit
 // tables, pointer encoding) and its operator new and delete, none of which a library here has: the members of Module1
-// that the module's start-up and shut-down call, and the runtime's types, under the decompiler's short names.
+// that the module's start-up and shut-down call, and the runtime's types.
 using System;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
@@ -58,44 +58,44 @@ internal unsafe partial class Module1
 
 	internal static __enative_startup_state __native_startup_state;
 
-	// bf: per-process part initialised; bh: native part initialised; bl: native part initialised by the module constructor.
-	internal static bool bf;
+	// Which parts are initialised: per process, native, and native by the module itself (its exit then calls _cexit).
+	internal static bool initializedPerProcess;
 
-	internal static bool bh;
+	internal static bool initializedNative;
 
-	internal static bool bl;
+	internal static bool initializedNativeFromModule;
 
-	// The module's users.
-	internal static int bi;
+	// The module's users: the last to leave uninitialises the default domain.
+	internal static int userCount;
 
 	// The per-process at-exit table: its size, and its begin and end, encoded.
-	internal static uint bp;
+	internal static uint __exit_list_size_m;
 
-	internal static void* bq;
+	internal static void* __onexitbegin_m;
 
-	internal static void* br;
+	internal static void* __onexitend_m;
 
 	private static readonly ulong pointerCookie = (ulong)new Random().Next(1, int.MaxValue);
 
 	// Whether there is per-process initialisation: the per-process at-exit table.
-	internal static bool eh()
+	internal static bool HasPerProcess()
 	{
 		return true;
 	}
 
 	// Whether there are native initialisers: none in a managed build.
-	internal static bool ei()
+	internal static bool HasNative()
 	{
 		return false;
 	}
 
-	internal static void ek()
+	internal static void InitializePerProcess()
 	{
 		_initatexit_m();
-		bf = true;
+		initializedPerProcess = true;
 	}
 
-	internal unsafe static void ey(CrtImplementationDetails.LanguageSupport* support)
+	internal unsafe static void InitializeModule(CrtImplementationDetails.LanguageSupport* support)
 	{
 		if (NeedsInitialization())
 		{
@@ -106,25 +106,20 @@ internal unsafe partial class Module1
 		exitHandlerRegistered = 1;
 	}
 
-	internal static void fb()
+	internal static void UninitializeDefaultDomain()
 	{
-		if (bf || bh)
+		if (initializedPerProcess || initializedNative)
 		{
 			ExitCallback(null);
 		}
 	}
 
-	internal unsafe static void fn(object o)
+	internal unsafe static void AllocAppDomainHandle(object o)
 	{
 		appDomainHandle = GCHandle.ToIntPtr(GCHandle.Alloc(o)).ToPointer();
 	}
 
-	internal static object fo()
-	{
-		return GetAppDomainHandle();
-	}
-
-	internal unsafe static void fp()
+	internal unsafe static void FreeAppDomainHandle()
 	{
 		GCHandle.FromIntPtr(new IntPtr(appDomainHandle)).Free();
 		appDomainHandle = null;
@@ -137,7 +132,7 @@ internal unsafe partial class Module1
 
 	internal unsafe static void _exit_callback()
 	{
-		RunAtExitTable(ref bq, ref br, ref bp);
+		RunAtExitTable(ref __onexitbegin_m, ref __onexitend_m, ref __exit_list_size_m);
 	}
 
 	// Calls the table's functions, last first, frees it, empties its fields and releases the app-domain reference taken
@@ -160,44 +155,44 @@ internal unsafe partial class Module1
 		ReleaseAppDomainRef();
 	}
 
-	public static void ju(string p0, Exception p1)
+	public static void ThrowModuleLoadException(string message, Exception innerException)
 	{
-		throw new CrtImplementationDetails.ModuleLoadException(p0, p1);
+		throw new CrtImplementationDetails.ModuleLoadException(message, innerException);
 	}
 
-	public static void ju(string p0)
+	public static void ThrowModuleLoadException(string message)
 	{
-		ju(p0, null);
+		ThrowModuleLoadException(message, null);
 	}
 
-	public static void jw(Exception p0, Exception p1)
+	public static void ThrowNestedModuleLoadException(Exception primaryException, Exception nestedException)
 	{
-		throw new CrtImplementationDetails.ModuleLoadException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", p0 ?? p1);
+		throw new CrtImplementationDetails.ModuleLoadException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", primaryException ?? nestedException);
 	}
 
-	public static void jx(EventHandler p0)
+	public static void RegisterUnloadHandler(EventHandler handler)
 	{
-		AppDomain.CurrentDomain.DomainUnload += p0;
-		AppDomain.CurrentDomain.ProcessExit += p0;
+		AppDomain.CurrentDomain.DomainUnload += handler;
+		AppDomain.CurrentDomain.ProcessExit += handler;
 	}
 
-	public unsafe static void* _encode_pointer(void* p0)
+	public unsafe static void* _encode_pointer(void* pointer)
 	{
-		return (void*)((ulong)p0 ^ pointerCookie);
+		return (void*)((ulong)pointer ^ pointerCookie);
 	}
 
-	public unsafe static void* _decode_pointer(void* p0)
+	public unsafe static void* _decode_pointer(void* pointer)
 	{
-		return (void*)((ulong)p0 ^ pointerCookie);
+		return (void*)((ulong)pointer ^ pointerCookie);
 	}
 
-	public unsafe static void* @new(uint p0)
+	public unsafe static void* @new(uint size)
 	{
-		return Marshal.AllocHGlobal((int)p0).ToPointer();
+		return Marshal.AllocHGlobal((int)size).ToPointer();
 	}
 
-	public unsafe static void delete(void* p0)
+	public unsafe static void delete(void* pointer)
 	{
-		Marshal.FreeHGlobal((IntPtr)p0);
+		Marshal.FreeHGlobal((IntPtr)pointer);
 	}
 }

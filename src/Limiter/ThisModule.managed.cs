@@ -166,7 +166,7 @@ internal unsafe partial class Module1
 	internal static bool NeedsInitialization()
 	{
 		byte i;
-		if (eh() && !bf || ei() && !bh && __native_startup_state == default(__enative_startup_state))
+		if (HasPerProcess() && !initializedPerProcess || HasNative() && !initializedNative && __native_startup_state == default(__enative_startup_state))
 		{
 			i = 1;
 		}
@@ -215,14 +215,14 @@ internal unsafe partial class Module1
 	internal unsafe static void InitializeDefaultDomain(CrtImplementationDetails.LanguageSupport* support)
 	{
 		SetHandleText((gcroot<string>*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-		ek();
+		InitializePerProcess();
 	}
 
 	[DebuggerStepThrough]
 	internal unsafe static void RegisterUnloadEvents(CrtImplementationDetails.LanguageSupport* support)
 	{
 		SetHandleText((gcroot<string>*)support, "The C++ module failed to load during registration for the unload events.\n");
-		jx(OnDomainUnload);
+		RegisterUnloadHandler(OnDomainUnload);
 	}
 
 	internal static void RunAppExitCallback()
@@ -233,14 +233,14 @@ internal unsafe partial class Module1
 	internal unsafe static int ExitCallback(void* cookie)
 	{
 		_exit_callback();
-		bf = false;
-		if (bl)
+		initializedPerProcess = false;
+		if (initializedNativeFromModule)
 		{
 			_cexit();
 			__native_startup_state = default(__enative_startup_state);
-			bl = false;
+			initializedNativeFromModule = false;
 		}
-		bh = false;
+		initializedNative = false;
 		return 0;
 	}
 
@@ -250,11 +250,11 @@ internal unsafe partial class Module1
 	{
 		if (exitHandlerRegistered != 0 && Interlocked.Exchange(ref exitStarted, 1) == 0)
 		{
-			bool isLastUser = Interlocked.Decrement(ref bi) == 0;
+			bool isLastUser = Interlocked.Decrement(ref userCount) == 0;
 			_app_exit_callback();
 			if ((byte)(isLastUser ? 1 : 0) != 0)
 			{
-				fb();
+				UninitializeDefaultDomain();
 			}
 		}
 	}
@@ -264,20 +264,20 @@ internal unsafe partial class Module1
 	{
 		try
 		{
-			bool isLastUser = Interlocked.Decrement(ref bi) == 0;
+			bool isLastUser = Interlocked.Decrement(ref userCount) == 0;
 			RunAppExitCallback();
 			if (isLastUser)
 			{
-				fb();
+				UninitializeDefaultDomain();
 			}
 		}
 		catch (Exception ex)
 		{
-			jw(innerException, ex);
+			ThrowNestedModuleLoadException(innerException, ex);
 		}
 		catch
 		{
-			jw(innerException, null);
+			ThrowNestedModuleLoadException(innerException, null);
 		}
 	}
 
@@ -295,10 +295,10 @@ internal unsafe partial class Module1
 			}
 			finally
 			{
-				Interlocked.Increment(ref bi);
+				Interlocked.Increment(ref userCount);
 				flag = true;
 			}
-			ey(support);
+			InitializeModule(support);
 		}
 		catch (Exception ex)
 		{
@@ -306,7 +306,7 @@ internal unsafe partial class Module1
 			{
 				Cleanup(support, ex);
 			}
-			ju(GetHandleText((gcroot<string>*)support), ex);
+			ThrowModuleLoadException(GetHandleText((gcroot<string>*)support), ex);
 		}
 		catch
 		{
@@ -314,7 +314,7 @@ internal unsafe partial class Module1
 			{
 				Cleanup(support, null);
 			}
-			ju(GetHandleText((gcroot<string>*)support), (Exception)null);
+			ThrowModuleLoadException(GetHandleText((gcroot<string>*)support), (Exception)null);
 		}
 	}
 
@@ -398,7 +398,7 @@ internal unsafe partial class Module1
 	internal static bool HasAppDomain()
 	{
 		byte i;
-		if (fo() == null)
+		if (GetAppDomainHandle() == null)
 		{
 			i = 0;
 		}
@@ -416,7 +416,7 @@ internal unsafe partial class Module1
 		{
 			object o = new object();
 			appDomainHandle = null;
-			fn(o);
+			AllocAppDomainHandle(o);
 			appDomainRefCount = 0;
 		}
 		appDomainRefCount = appDomainRefCount + 1;
@@ -436,7 +436,7 @@ internal unsafe partial class Module1
 		appDomainRefCount = appDomainRefCount - 1;
 		if (appDomainRefCount == 0)
 		{
-			fp();
+			FreeAppDomainHandle();
 		}
 	}
 
@@ -448,9 +448,9 @@ internal unsafe partial class Module1
 		if (TryAddAppDomainRef() == expected)
 		{
 			IntPtr intPtr = Marshal.AllocHGlobal(128);
-			bq = (delegate*<void>*)_encode_pointer(intPtr.ToPointer());
-			br = bq;
-			bp = 32u;
+			__onexitbegin_m = (delegate*<void>*)_encode_pointer(intPtr.ToPointer());
+			__onexitend_m = __onexitbegin_m;
+			__exit_list_size_m = 32u;
 			result = 1;
 		}
 		return result;

@@ -24,8 +24,8 @@ public unsafe class ModuleTests
 	[Fact]
 	public void StartsUpOnceThenUnloadsOnce()
 	{
-		Assert.Equal(1, Module1.bi);
-		Assert.True(Module1.bf);
+		Assert.Equal(1, Module1.userCount);
+		Assert.True(Module1.initializedPerProcess);
 		Assert.Equal(1, Module1.exitHandlerRegistered);
 		Assert.Equal(2, Module1.appDomainRefCount);
 		Assert.True(Module1.HasAppDomain());
@@ -33,17 +33,17 @@ public unsafe class ModuleTests
 
 		AddAtExit(ref Module1.__onexitend_app_domain, &First);
 		AddAtExit(ref Module1.__onexitend_app_domain, &Last);
-		AddAtExit(ref Module1.br, &PerProcess);
+		AddAtExit(ref Module1.__onexitend_m, &PerProcess);
 		Module1.OnDomainUnload(null, EventArgs.Empty);
 		Assert.Equal(new[] { "last", "first", "per-process" }, calls);
-		Assert.Equal(0, Module1.bi);
-		Assert.False(Module1.bf);
+		Assert.Equal(0, Module1.userCount);
+		Assert.False(Module1.initializedPerProcess);
 		Assert.Equal(0, Module1.appDomainRefCount);
 		Assert.False(Module1.HasAppDomain());
 
 		Module1.OnDomainUnload(null, EventArgs.Empty);
 		Assert.Equal(3, calls.Count);
-		Assert.Equal(0, Module1.bi);
+		Assert.Equal(0, Module1.userCount);
 	}
 
 	[Fact]
