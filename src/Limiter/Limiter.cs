@@ -38,7 +38,7 @@ internal struct GUI
 
 internal unsafe partial class Module1
 {
-	internal unsafe static mi* jm(mi* machine)
+	internal unsafe static mi* ConstructMachine(mi* machine)
 	{
 		*(mi**)((byte*)machine + 28) = machine;
 		*(int*)((byte*)machine + 68) = 0;

@@ -885,7 +885,7 @@ internal unsafe partial class Module1
 		{
 			if (ptr != null)
 			{
-				result = jm(ptr);
+				result = ConstructMachine(ptr);
 			}
 			else
 			{
