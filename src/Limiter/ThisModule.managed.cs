@@ -356,8 +356,8 @@ internal unsafe partial class Module1
 	internal unsafe static void FreeHandle(gcroot<string>* handle)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)handle);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		gCHandle.Free();
+		GCHandle gcHandle = (GCHandle)intPtr;
+		gcHandle.Free();
 		*(int*)handle = 0;
 	}
 
@@ -365,16 +365,16 @@ internal unsafe partial class Module1
 	internal unsafe static gcroot<string>* SetHandleText(gcroot<string>* handle, string t)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)handle);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		gCHandle.Target = t;
+		GCHandle gcHandle = (GCHandle)intPtr;
+		gcHandle.Target = t;
 		return handle;
 	}
 
 	internal unsafe static string GetHandleText(gcroot<string>* handle)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)handle);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		return (string)gCHandle.Target;
+		GCHandle gcHandle = (GCHandle)intPtr;
+		return (string)gcHandle.Target;
 	}
 
 	[DebuggerStepThrough]
@@ -489,16 +489,16 @@ internal unsafe partial class Module1
 	internal unsafe static gcroot<ManagedGUI>* SetGuiTarget(gcroot<ManagedGUI>* handle, ManagedGUI t)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)handle);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		gCHandle.Target = t;
+		GCHandle gcHandle = (GCHandle)intPtr;
+		gcHandle.Target = t;
 		return handle;
 	}
 
 	internal unsafe static ManagedGUI GetGuiTarget(gcroot<ManagedGUI>* handle)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)handle);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		return (ManagedGUI)gCHandle.Target;
+		GCHandle gcHandle = (GCHandle)intPtr;
+		return (ManagedGUI)gcHandle.Target;
 	}
 
 	internal unsafe static void Init(CMachineInterface* machine, CMachineDataInput* pi)
@@ -906,8 +906,8 @@ internal unsafe partial class Module1
 	internal unsafe static void FreeGuiHandle(GUI* gui)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)gui);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		gCHandle.Free();
+		GCHandle gcHandle = (GCHandle)intPtr;
+		gcHandle.Free();
 		*(int*)gui = 0;
 	}
 }
