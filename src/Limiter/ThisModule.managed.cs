@@ -852,7 +852,7 @@ internal unsafe partial class Module1
 		{
 			if (shape == 0)
 			{
-				buffer[k] = (float)Math.Sin((k + 1) * 3.141592653589793 / (size + 1));
+				buffer[k] = (float)Math.Sin((k + 1) * Math.PI / (size + 1));
 			}
 			else if (shape == 1)
 			{
