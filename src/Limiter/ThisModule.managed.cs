@@ -118,63 +118,27 @@ internal unsafe partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool CanInitialize()
 	{
-		byte n;
 		if (__native_dllmain_reason == uint.MaxValue)
 		{
-			n = 0;
-		}
-		else
-		{
-			n = 1;
-		}
-		if ((byte)n == 0)
-		{
 			return true;
 		}
-		byte p;
 		if (__native_vcclrit_reason == uint.MaxValue)
 		{
-			p = 0;
+			return __native_dllmain_reason != 1u && __native_dllmain_reason != 0u;
 		}
-		else
-		{
-			p = 1;
-		}
-		if ((byte)p != 0)
-		{
-			return true;
-		}
-		byte i;
-		if ((byte)(__native_dllmain_reason == 1u ? 1 : 0) == 0 && (byte)(__native_dllmain_reason == 0u ? 1 : 0) == 0)
-		{
-			i = 1;
-		}
-		else
-		{
-			i = 0;
-		}
-		return (byte)i != 0;
+		return true;
 	}
 
 	internal unsafe static int KeepAliveCallback(void* cookie)
 	{
-		GC.KeepAlive((object)int.MaxValue);
+		GC.KeepAlive(int.MaxValue);
 		return 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool NeedsInitialization()
 	{
-		byte i;
-		if (HasPerProcess() && !initializedPerProcess || HasNative() && !initializedNative && __native_startup_state == default(__enative_startup_state))
-		{
-			i = 1;
-		}
-		else
-		{
-			i = 0;
-		}
-		return (byte)i != 0;
+		return HasPerProcess() && !initializedPerProcess || HasNative() && !initializedNative && __native_startup_state == default(__enative_startup_state);
 	}
 
 	internal static void ResetExitHandlerRegistered()
@@ -252,7 +216,7 @@ internal unsafe partial class Module1
 		{
 			bool isLastUser = Interlocked.Decrement(ref userCount) == 0;
 			_app_exit_callback();
-			if ((byte)(isLastUser ? 1 : 0) != 0)
+			if (isLastUser)
 			{
 				UninitializeDefaultDomain();
 			}
@@ -314,7 +278,7 @@ internal unsafe partial class Module1
 			{
 				Cleanup(support, null);
 			}
-			ThrowModuleLoadException(GetHandleText((gcroot<string>*)support), (Exception)null);
+			ThrowModuleLoadException(GetHandleText((gcroot<string>*)support), null);
 		}
 	}
 
@@ -384,7 +348,7 @@ internal unsafe partial class Module1
 		if (appDomainHandle != null)
 		{
 			IntPtr intPtr = new IntPtr(appDomainHandle);
-			result = (ValueType)GCHandle.FromIntPtr(intPtr);
+			result = GCHandle.FromIntPtr(intPtr);
 		}
 		else
 		{
@@ -397,16 +361,7 @@ internal unsafe partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool HasAppDomain()
 	{
-		byte i;
-		if (GetAppDomainHandle() == null)
-		{
-			i = 0;
-		}
-		else
-		{
-			i = 1;
-		}
-		return (byte)i != 0;
+		return GetAppDomainHandle() != null;
 	}
 
 	[DebuggerStepThrough]
@@ -443,12 +398,11 @@ internal unsafe partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static int _initatexit_m()
 	{
-		bool expected = true;
 		int result = 0;
-		if (TryAddAppDomainRef() == expected)
+		if (TryAddAppDomainRef())
 		{
 			IntPtr intPtr = Marshal.AllocHGlobal(128);
-			__onexitbegin_m = (delegate*<void>*)_encode_pointer(intPtr.ToPointer());
+			__onexitbegin_m = _encode_pointer(intPtr.ToPointer());
 			__onexitend_m = __onexitbegin_m;
 			__exit_list_size_m = 32u;
 			result = 1;
@@ -459,11 +413,10 @@ internal unsafe partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static int _initatexit_app_domain()
 	{
-		bool expected = true;
-		if (TryAddAppDomainRef() == expected)
+		if (TryAddAppDomainRef())
 		{
 			IntPtr intPtr = Marshal.AllocHGlobal(128);
-			__onexitbegin_app_domain = (delegate*<void>*)_encode_pointer(intPtr.ToPointer());
+			__onexitbegin_app_domain = _encode_pointer(intPtr.ToPointer());
 			__onexitend_app_domain = __onexitbegin_app_domain;
 			__exit_list_size_app_domain = 32u;
 		}
@@ -897,7 +850,7 @@ internal unsafe partial class Module1
 		{
 			if (!constructed)
 			{
-				delete((void*)ptr);
+				delete(ptr);
 			}
 		}
 		return (CMachineInterface*)result;
